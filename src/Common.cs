@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using System.IO;
 
@@ -11,9 +12,9 @@ namespace RemoteBatteryWatcherWM
         public string GetAssmblyDirecrtory()
         {
             Assembly asm = Assembly.GetExecutingAssembly();
-            // This is the directory part of the executing assembly's CodeBase, without a trailing
-            // separator, so callers append "\\".
-            return Path.GetDirectoryName(asm.GetName().CodeBase);
+            // CodeBase is a file:// URI on the desktop framework, so its local path is used. The
+            // directory has no trailing separator, so callers append "\\".
+            return Path.GetDirectoryName(new Uri(asm.GetName().CodeBase).LocalPath);
         }
 
         /// <summary>
@@ -23,9 +24,9 @@ namespace RemoteBatteryWatcherWM
         {
             Assembly asm = Assembly.GetExecutingAssembly();
 
-            // The full CodeBase path of the executable. The scheduled launch uses it as the
-            // application to start.
-            return asm.GetName().CodeBase;
+            // The local path of the executable's CodeBase, a file:// URI on the desktop framework.
+            // The scheduled launch uses it as the application to start.
+            return new Uri(asm.GetName().CodeBase).LocalPath;
 
         }
     }

@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace RemoteBatteryWatcherWM {
     static class Defines {
 
@@ -16,13 +18,14 @@ namespace RemoteBatteryWatcherWM {
 
         /// <summary>
         /// OAuth2.0認証で使用する各URL
+        /// 設定ファイル(appSettings)に同名のキーがあればその値を使う
         /// </summary>
-        public const string REQUEST_OAUTH_URL = "https://accounts.google.com/o/oauth2/auth";
-        public const string GET_TOKEN_URL = "https://accounts.google.com/o/oauth2/token";
+        public static readonly string REQUEST_OAUTH_URL = ConfigurationManager.AppSettings["REQUEST_OAUTH_URL"] ?? "https://accounts.google.com/o/oauth2/auth";
+        public static readonly string GET_TOKEN_URL = ConfigurationManager.AppSettings["GET_TOKEN_URL"] ?? "https://accounts.google.com/o/oauth2/token";
         /// <summary>
         /// appstateを操作するAPIのURL
         /// </summary>
-        public const string GET_APPSTATE_URL = "https://www.googleapis.com/appstate/v1/states/0";
+        public static readonly string GET_APPSTATE_URL = ConfigurationManager.AppSettings["GET_APPSTATE_URL"] ?? "https://www.googleapis.com/appstate/v1/states/0";
 
         /// <summary>
         /// OAuth2.0認証で使用する各値

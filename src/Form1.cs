@@ -86,9 +86,9 @@ namespace RemoteBatteryWatcherWM {
             Common common = new Common();
             string assemblyPath = common.GetAssmblyPath();
             // The shortcut text is a character count, '#', the quoted program path, then the
-            // argument. For example, a 30-character program path, "ServiceStart.lnk" (16) and
-            // "-autolaunch" (11) give 30+16+11+1 = 58.
-            string shortcut = string.Format("{0}#\"{1}\" {2}", assemblyPath.Length + path.Length + option.Length + 1, assemblyPath, option);
+            // argument. The count is the length of the command after '#': a 30-character program
+            // path and "-autolaunch" (11) give 30+11+3 = 44, for the two quotes and the space.
+            string shortcut = string.Format("{0}#\"{1}\" {2}", assemblyPath.Length + option.Length + 3, assemblyPath, option);
             byte[] contents = Encoding.Default.GetBytes(shortcut);
             // FileMode.Create overwrites any existing shortcut, so both files are rewritten on
             // every load.
@@ -174,6 +174,10 @@ namespace RemoteBatteryWatcherWM {
             Preferences pre = new Preferences();
             pre.ShowDialog();
             dialogDisplaying = false;
+
+            // 設定画面が書き出した設定を読み直し、自動起動を再設定する
+            settingControl.getSettingStructure();
+            reinitTimer();
         }
         /// <summary>
         /// メニューをタップしたときのイベントハンドラ
@@ -254,8 +258,8 @@ namespace RemoteBatteryWatcherWM {
                 picture.Size = new Size(54, 54);
                 picture.SizeMode = PictureBoxSizeMode.StretchImage;
                 // The icon path depends on level code, expiry and AC state. Code 5, expired and on
-                // AC gives "\icons\bat005_expire_ac.png" under the assembly directory, and the
-                // file must exist for the Bitmap to load.
+                // AC gives "/icons/bat005_expire_ac.png" (with this platform's separator) under the
+                // assembly directory, and the file must exist for the Bitmap to load.
                 picture.Image = new Bitmap(common.GetAssmblyDirecrtory() +
                     getIconFileName(this.batteryInformation.getBatteryLevelCode(deviceName), this.batteryInformation.isExpired(deviceName), this.batteryInformation.isAc(deviceName)));
                 this.Controls.Add(picture);
@@ -283,7 +287,7 @@ namespace RemoteBatteryWatcherWM {
         /// <param name="ac"></param>
         /// <returns></returns>
         private string getIconFileName(int code, bool expire, bool ac) {
-            string f_folder = "\\icons\\";
+            string f_folder = Path.DirectorySeparatorChar + "icons" + Path.DirectorySeparatorChar;
             return f_folder + string.Format("bat{0:000}_{1}_{2}.png", code, expire ? "expire" : "noexpire", ac ? "ac" : "noac");
         }
 
