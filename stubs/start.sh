@@ -1,7 +1,8 @@
 #!/bin/bash
 # Starts RemoteBatteryWatcherWM on this machine against the stand-ins in stubs/: the Google
 # stand-in server on 127.0.0.1 (left running for later runs), google.config beside the executable
-# pointing the program at it, a battery folder for the coredll stand-in, MONO_IOMAP=all, under Xvfb.
+# pointing the program at it, a battery folder for the coredll stand-in, MONO_IOMAP=all, under Xvfb
+# unless DISPLAY is set.
 # Arguments go to the program (-autolaunch, -cancellaunch).
 # Environment: GOOGLE_STUB_PORT (8089), BATTERY_LEVEL (75), AC_ONLINE (0), COREDLL_POWER_SUPPLY.
 set -e
@@ -29,4 +30,7 @@ if [ -z "$COREDLL_POWER_SUPPLY" ]; then
     echo "${AC_ONLINE:-0}" > "$COREDLL_POWER_SUPPLY/AC/online"
 fi
 export MONO_IOMAP=all
+if [ -n "$DISPLAY" ]; then
+    exec mono "$BIN/RemoteBatteryWatcherWM.exe" "$@"
+fi
 exec xvfb-run -a -s "-screen 0 800x600x24" mono "$BIN/RemoteBatteryWatcherWM.exe" "$@"

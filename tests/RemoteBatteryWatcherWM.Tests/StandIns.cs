@@ -12,7 +12,7 @@ namespace RemoteBatteryWatcherWM.Tests {
     /// <summary>
     /// The stand-ins that every test shares: the Google stand-in server on 127.0.0.1, google.config
     /// pointing the program at it, a battery at 75 % on AC for the coredll stand-in, and a browser
-    /// that does nothing for xdg-open.
+    /// that writes the page's address to opened.txt for xdg-open.
     /// </summary>
     public class StandIns : IDisposable {
         public const string URL = "http://127.0.0.1:18089";
@@ -33,7 +33,10 @@ namespace RemoteBatteryWatcherWM.Tests {
             File.WriteAllText(Path.Combine(battery, "AC/type"), "Mains\n");
             File.WriteAllText(Path.Combine(battery, "AC/online"), "1\n");
             Environment.SetEnvironmentVariable("COREDLL_POWER_SUPPLY", battery);
-            Environment.SetEnvironmentVariable("BROWSER", "true");
+            // xdg-open hands the page to $BROWSER where no desktop is set up
+            File.WriteAllText(Path.Combine(Dir, "browser.sh"), "#!/bin/sh\necho \"$1\" > \"$(dirname \"$0\")/opened.txt\"\n");
+            Process.Start("chmod", "+x " + Path.Combine(Dir, "browser.sh")).WaitForExit();
+            Environment.SetEnvironmentVariable("BROWSER", Path.Combine(Dir, "browser.sh"));
             for (int i = 0; i < 50 && !answers(); i++) {
                 Thread.Sleep(100);
             }
@@ -91,6 +94,30 @@ namespace RemoteBatteryWatcherWM.Tests {
                 Thread.Sleep(20);
             }
             Assert.True(condition());
+        }
+
+        /// <summary>Runs the action while a timer hands each modal window that opens to answer.</summary>
+        public static void Answering(Action<Form> answer, Action action) {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 300;
+            timer.Tick += delegate {
+                Form modal = null;
+                foreach (Form form in Application.OpenForms) {
+                    if (form.Modal && form.Visible) {
+                        modal = form;
+                    }
+                }
+                if (modal != null) {
+                    answer(modal);
+                }
+            };
+            timer.Start();
+            try {
+                action();
+            }
+            finally {
+                timer.Dispose();
+            }
         }
 
         public static object Field(object obj, string name) {
