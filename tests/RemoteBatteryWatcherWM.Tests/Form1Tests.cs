@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
@@ -16,10 +15,6 @@ namespace RemoteBatteryWatcherWM.Tests {
                 texts.Add(control.Text);
             }
             return texts;
-        }
-
-        private static string handle() {
-            return Encoding.Unicode.GetString(File.ReadAllBytes(Path.Combine(StandIns.Dir, "handle.xml")));
         }
 
         [Fact]
@@ -60,7 +55,7 @@ namespace RemoteBatteryWatcherWM.Tests {
                 dialog.Close();
             }, () => StandIns.Click(form, "menuItem1_Click"));
             Assert.Equal(1800, new SettingControl().INTERVAL);
-            string first = handle();
+            string first = StandIns.Handle();
 
             string shown = null;
             StandIns.Answering(dialog => {
@@ -71,7 +66,7 @@ namespace RemoteBatteryWatcherWM.Tests {
             }, () => StandIns.Click(form, "menuItem1_Click"));
             Assert.Equal("1800", shown);
             Assert.Equal(600, new SettingControl().INTERVAL);
-            Assert.NotEqual(first, handle());
+            Assert.NotEqual(first, StandIns.Handle());
             form.Close();
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -22,10 +21,6 @@ namespace RemoteBatteryWatcherWM.Tests {
             return stderr;
         }
 
-        private static string handle() {
-            return Encoding.Unicode.GetString(File.ReadAllBytes(Path.Combine(StandIns.Dir, "handle.xml")));
-        }
-
         [Fact]
         public void AutoLaunchSavesThisDeviceAndSchedulesTheNextLaunchThenCancelClearsIt() {
             StandIns.Authorize();
@@ -40,11 +35,11 @@ namespace RemoteBatteryWatcherWM.Tests {
             Assert.Equal(Path.Combine(StandIns.Dir, "RemoteBatteryWatcherWM.exe"), launch.Groups[1].Value);
             double seconds = (DateTime.Parse(launch.Groups[2].Value) - DateTime.Now).TotalSeconds;
             Assert.InRange(seconds, 590, 600);
-            Assert.Equal(launch.Groups[3].Value, handle());
+            Assert.Equal(launch.Groups[3].Value, StandIns.Handle());
             Assert.Contains("\\\"devicename\\\":\\\"" + settings.DEVICE_NAME + "\\\"", StandIns.GetState());
             Assert.Contains("\\\"batteryLevel\\\":75", StandIns.GetState());
 
-            Assert.Contains("handle " + handle() + " cleared", run(Defines.ARG_CANCEL_LAUNCH));
+            Assert.Contains("handle " + StandIns.Handle() + " cleared", run(Defines.ARG_CANCEL_LAUNCH));
         }
     }
 }

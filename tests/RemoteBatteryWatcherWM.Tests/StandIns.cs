@@ -82,6 +82,11 @@ namespace RemoteBatteryWatcherWM.Tests {
             return client.DownloadString(URL + "/appstate/v1/states/0");
         }
 
+        /// <summary>The scheduled launch's handle that the program saved.</summary>
+        public static string Handle() {
+            return System.Text.Encoding.Unicode.GetString(File.ReadAllBytes(Path.Combine(Dir, "handle.xml")));
+        }
+
         public static void Delete(string fileName) {
             File.Delete(Path.Combine(Dir, fileName));
         }
