@@ -143,7 +143,7 @@ namespace RemoteBatteryWatcherWM {
         }
 
         /// <summary>
-        /// HTTP通信して応答の本文を返す。200番台以外はWebExceptionになる
+        /// HTTP通信して応答の本文を返す。200番台以外はWebException(応答は閉じてある)になる
         /// </summary>
         /// <param name="accessToken">nullでなければAuthorizationヘッダに付ける</param>
         internal static string httpRequest(string method, string url, string contentType, string body, string accessToken) {
@@ -160,7 +160,17 @@ namespace RemoteBatteryWatcherWM {
                 stream.Write(data, 0, data.Length);
                 stream.Close();
             }
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            HttpWebResponse response;
+            try {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException exc) {
+                // エラーの応答も閉じて接続を返す。StatusCodeは閉じた後も読める
+                if (exc.Response != null) {
+                    exc.Response.Close();
+                }
+                throw;
+            }
             StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
             string text = reader.ReadToEnd();
             reader.Close();
