@@ -155,7 +155,12 @@ namespace RemoteBatteryWatcherWM {
             }
 
             // フォームをリニュアルする
-            this.Invoke(new RefreshScreenDelegate(makeScreen));
+            try {
+                this.Invoke(new RefreshScreenDelegate(makeScreen));
+            }
+            catch (InvalidOperationException) {
+                // 取得中にフォームが閉じられた(ハンドルが破棄された)ときは描画しない
+            }
         }
 
         /// <summary>
@@ -275,7 +280,16 @@ namespace RemoteBatteryWatcherWM {
         /// フォームをクリアする
         /// </summary>
         private void screenInit() {
+            // 外したコントロールとアイコンの Bitmap は解放する
+            Control[] controls = new Control[this.Controls.Count];
+            this.Controls.CopyTo(controls, 0);
             this.Controls.Clear();
+            foreach (Control control in controls) {
+                if (control is PictureBox && ((PictureBox)control).Image != null) {
+                    ((PictureBox)control).Image.Dispose();
+                }
+                control.Dispose();
+            }
             InitializeComponent();
         }
 

@@ -180,26 +180,26 @@ namespace RemoteBatteryWatcherWM
         {
             log.Debug(string.Format("changeSleeping Start: mode={0}", mode));
 
-            // 3 is the same value as PPN_UNATTENDEDMODE. dwData is 1 when mode is true and 0
-            // otherwise.
+            // 3 is the same value as PPN_UNATTENDEDMODE. dwData is 1 while the device is kept
+            // awake (mode false) and 0 when it goes to sleep.
             int dwMessage = 3;
-            int dwData = (mode == true) ? 1 : 0;
+            int dwData = (mode == true) ? 0 : 1;
 
             PowerPolicyNotify(dwMessage, dwData);
             if (mode)                //sleep状態にする場合
+            {
+                // In this branch the backlight-off state is set first, then the adapter is put
+                // into D4.
+                SetSystemPowerState(null, (int)PowerControl.PowerState.POWER_STATE_BACKLIGHTOFF, 4096);
+                DevicePowerNotify("WLP1:", CEDEVICE_POWER_STATE.D4, 1); //Sleepに入る
+            }
+            else
             {
                 StringBuilder PowerState = new StringBuilder(260);
                 // Flag 1 is POWER_NAME, so "WLP1:" is passed as a device name. The 4096 below is
                 // 0x1000, which is POWER_FORCE.
                 DevicePowerNotify("WLP1:", CEDEVICE_POWER_STATE.D0, 1);
                 SetSystemPowerState(null, (int)PowerControl.PowerState.POWER_STATE_ON, 4096);
-            }
-            else
-            {
-                // In this branch the backlight-off state is set first, then the adapter is put
-                // into D4.
-                SetSystemPowerState(null, (int)PowerControl.PowerState.POWER_STATE_BACKLIGHTOFF, 4096);
-                DevicePowerNotify("WLP1:", CEDEVICE_POWER_STATE.D4, 1); //Sleepに入る
             }
 
 

@@ -16,7 +16,7 @@ namespace RemoteBatteryWatcherWM {
             if (Array.IndexOf(args, Defines.ARG_AUTO_LAUNCH) >= 0) {
                 log.Info("Main: auto launch");
                 PowerControl powerControl = new PowerControl();
-                powerControl.changeSleeping(true);
+                powerControl.changeSleeping(false);
 
                 // Form1.getNewData と同じ手順でバッテリー情報を最新化し、クラウドに保存する
                 SettingControl settingControl = new SettingControl();
@@ -27,7 +27,7 @@ namespace RemoteBatteryWatcherWM {
                 }
                 runTimer();
 
-                powerControl.changeSleeping(false);
+                powerControl.changeSleeping(true);
             }
             else if (Array.IndexOf(args, Defines.ARG_CANCEL_LAUNCH) >= 0) {
                 log.Info("Main: cancel launch");

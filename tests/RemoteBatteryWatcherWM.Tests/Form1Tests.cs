@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -40,6 +42,20 @@ namespace RemoteBatteryWatcherWM.Tests {
                 Assert.Equal(parts[1].Length, int.Parse(parts[0]));
             }
             form.Close();
+
+            // a refresh that ends after the window has closed
+            Exception error = null;
+            Thread refresh = new Thread(() => {
+                try {
+                    typeof(Form1).GetMethod("getNewData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                }
+                catch (Exception e) {
+                    error = e;
+                }
+            });
+            refresh.Start();
+            refresh.Join();
+            Assert.Null(error);
         }
 
         [Fact]

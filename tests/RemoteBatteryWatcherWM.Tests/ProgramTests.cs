@@ -36,6 +36,9 @@ namespace RemoteBatteryWatcherWM.Tests {
             double seconds = (DateTime.Parse(launch.Groups[2].Value) - DateTime.Now).TotalSeconds;
             Assert.InRange(seconds, 590, 600);
             Assert.Equal(launch.Groups[3].Value, StandIns.Handle());
+            // the adapter is woken before the work and put to sleep after it
+            Assert.InRange(stderr.IndexOf("DevicePowerNotify(WLP1:, D0"), 0, launch.Index);
+            Assert.True(stderr.IndexOf("DevicePowerNotify(WLP1:, D4") > launch.Index, stderr);
             Assert.Contains("\\\"devicename\\\":\\\"" + settings.DEVICE_NAME + "\\\"", StandIns.GetState());
             Assert.Contains("\\\"batteryLevel\\\":75", StandIns.GetState());
 
