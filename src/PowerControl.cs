@@ -180,9 +180,8 @@ namespace RemoteBatteryWatcherWM
         {
             log.Debug(string.Format("changeSleeping Start: mode={0}", mode));
 
-            // 3 is the same value as PPN_UNATTENDEDMODE. dwData is 1 while the device is kept
-            // awake (mode false) and 0 when it goes to sleep.
-            int dwMessage = 3;
+            // dwData is 1 while the device is kept awake (mode false) and 0 when it goes to sleep.
+            int dwMessage = (int)PPN_Message.PPN_UNATTENDEDMODE;
             int dwData = (mode == true) ? 0 : 1;
 
             PowerPolicyNotify(dwMessage, dwData);
@@ -190,16 +189,14 @@ namespace RemoteBatteryWatcherWM
             {
                 // In this branch the backlight-off state is set first, then the adapter is put
                 // into D4.
-                SetSystemPowerState(null, (int)PowerControl.PowerState.POWER_STATE_BACKLIGHTOFF, 4096);
-                DevicePowerNotify("WLP1:", CEDEVICE_POWER_STATE.D4, 1); //Sleepに入る
+                SetSystemPowerState(null, (int)PowerControl.PowerState.POWER_STATE_BACKLIGHTOFF, (int)PowerRequirement.POWER_FORCE);
+                DevicePowerNotify("WLP1:", CEDEVICE_POWER_STATE.D4, (int)PowerRequirement.POWER_NAME); //Sleepに入る
             }
             else
             {
-                StringBuilder PowerState = new StringBuilder(260);
-                // Flag 1 is POWER_NAME, so "WLP1:" is passed as a device name. The 4096 below is
-                // 0x1000, which is POWER_FORCE.
-                DevicePowerNotify("WLP1:", CEDEVICE_POWER_STATE.D0, 1);
-                SetSystemPowerState(null, (int)PowerControl.PowerState.POWER_STATE_ON, 4096);
+                // With POWER_NAME, "WLP1:" is passed as a device name.
+                DevicePowerNotify("WLP1:", CEDEVICE_POWER_STATE.D0, (int)PowerRequirement.POWER_NAME);
+                SetSystemPowerState(null, (int)PowerControl.PowerState.POWER_STATE_ON, (int)PowerRequirement.POWER_FORCE);
             }
 
 
