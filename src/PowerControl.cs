@@ -232,8 +232,6 @@ namespace RemoteBatteryWatcherWM
                 //指定時刻に起動通知するように設定します。
                 if (result == IntPtr.Zero)
                 {
-                    uint error = (uint)Marshal.GetLastWin32Error();
-
                     log.Info("setFrequentryLaunch Failed");
                 }
                 else
@@ -259,7 +257,7 @@ namespace RemoteBatteryWatcherWM
             // cleared.
             if (ptr != IntPtr.Zero)
             {
-                CeClearUserNotification((int)(IntPtr)ptr);
+                CeClearUserNotification((int)ptr);
             }
 
         }
@@ -309,8 +307,7 @@ namespace RemoteBatteryWatcherWM
                 reader.Close();
                 // Text that is not a valid Int32 throws. The exception is logged and the method
                 // returns zero.
-                int hdl = Int32.Parse(Encoding.Unicode.GetString(buffer, 0, lengs));
-                hHendle = (IntPtr)hdl;
+                hHendle = (IntPtr)Int32.Parse(Encoding.Unicode.GetString(buffer, 0, lengs));
             }
             catch (Exception exc) { log.Error(exc.Message); }
             //------ファイル読み込み ここまで
@@ -495,10 +492,9 @@ namespace RemoteBatteryWatcherWM
             // WinBase.h
             public static IntPtr ReAllocHLocal(IntPtr pv, int cb)
             {
-                const int LMEM_MOVABLE = 2;
                 // The block may move, so use the returned pointer. On failure zero is returned and
                 // pv is left as it was.
-                IntPtr retVal = LocalReAlloc(pv, cb, LMEM_MOVABLE);
+                IntPtr retVal = LocalReAlloc(pv, cb, LMEM_MOVEABLE);
 
                 if (retVal.Equals(IntPtr.Zero))
                 {
