@@ -215,14 +215,14 @@ namespace RemoteBatteryWatcherWM
             //起動時に付与する引数は"autoLaunch"とします。
             String notificationArguments = Defines.ARG_AUTO_LAUNCH;
             //interval(ミリ秒)後に自動起動設定をします
-            DateTime now = DateTime.Now.AddMilliseconds(interval);
+            DateTime next = DateTime.Now.AddMilliseconds(interval);
             // interval is in milliseconds; for example, 600000 schedules the launch 10 minutes
             // from now.
-            log.Debug(string.Format("setFrequentryLaunch: now={0} , next={1}", DateTime.Now, now));
+            log.Debug(string.Format("setFrequentryLaunch: now={0} , next={1}", DateTime.Now, next));
 
             // The trigger owns two native strings. They are released by Dispose at the end of the
             // using block.
-            CE_NOTIFICATION_TRIGGER ceNT = new CE_NOTIFICATION_TRIGGER(notificationApplication, notificationArguments, now);
+            CE_NOTIFICATION_TRIGGER ceNT = new CE_NOTIFICATION_TRIGGER(notificationApplication, notificationArguments, next);
 
             using (ceNT) //IDisposableを実装しているので、usingで囲むことをオススメします
             {
