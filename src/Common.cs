@@ -9,7 +9,7 @@ namespace RemoteBatteryWatcherWM
         /// <summary>
         /// 実行ファイルがあるディレクトリへのパスを返すメソッド
         /// </summary>
-        public string GetAssmblyDirecrtory()
+        public string GetAssemblyDirectory()
         {
             Assembly asm = Assembly.GetExecutingAssembly();
             // CodeBase is a file:// URI on the desktop framework, so its local path is used. The
@@ -20,7 +20,7 @@ namespace RemoteBatteryWatcherWM
         /// <summary>
         /// 実行ファイルへのパスを返すメソッド
         /// </summary>
-        public string GetAssmblyPath()
+        public string GetAssemblyPath()
         {
             Assembly asm = Assembly.GetExecutingAssembly();
 

@@ -84,7 +84,7 @@ namespace RemoteBatteryWatcherWM {
         /// <param name="option"></param>
         private void CreateShortCut(string path, string option) {
             Common common = new Common();
-            string assemblyPath = common.GetAssmblyPath();
+            string assemblyPath = common.GetAssemblyPath();
             // The shortcut text is a character count, '#', the quoted program path, then the
             // argument. The count is the length of the command after '#': a 30-character program
             // path and "-autolaunch" (11) give 30+11+3 = 44, for the two quotes and the space.
@@ -92,7 +92,7 @@ namespace RemoteBatteryWatcherWM {
             byte[] contents = Encoding.Default.GetBytes(shortcut);
             // FileMode.Create overwrites any existing shortcut, so both files are rewritten on
             // every load.
-            FileStream fs = new FileStream(common.GetAssmblyDirecrtory() + "\\" + path, FileMode.Create);
+            FileStream fs = new FileStream(common.GetAssemblyDirectory() + "\\" + path, FileMode.Create);
             log.Info("CreateShortCut to " + fs.Name);
             fs.Write(contents, 0, contents.Length);
             fs.Close();
@@ -265,7 +265,7 @@ namespace RemoteBatteryWatcherWM {
                 // The icon path depends on level code, expiry and AC state. Code 5, expired and on
                 // AC gives "/icons/bat005_expire_ac.png" (with this platform's separator) under the
                 // assembly directory, and the file must exist for the Bitmap to load.
-                picture.Image = new Bitmap(common.GetAssmblyDirecrtory() +
+                picture.Image = new Bitmap(common.GetAssemblyDirectory() +
                     getIconFileName(this.batteryInformation.getBatteryLevelCode(deviceName), this.batteryInformation.isExpired(deviceName), this.batteryInformation.isAc(deviceName)));
                 this.Controls.Add(picture);
             }

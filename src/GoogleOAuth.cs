@@ -125,7 +125,7 @@ namespace RemoteBatteryWatcherWM {
         }
 
         private string getTokenFilePath() {
-            return new Common().GetAssmblyDirecrtory() + "\\" + Properties.Resources.TOKEN_SAVE_FILE_NAME;
+            return new Common().GetAssemblyDirectory() + "\\" + Properties.Resources.TOKEN_SAVE_FILE_NAME;
         }
 
         /// <summary>

@@ -211,7 +211,7 @@ namespace RemoteBatteryWatcherWM
         {
             Common common = new Common();
             //Exeファイルのパスはアセンブリのパスから得られます。
-            String notificationApplication = common.GetAssmblyPath();
+            String notificationApplication = common.GetAssemblyPath();
             //起動時に付与する引数は"autoLaunch"とします。
             String notificationArguments = Defines.ARG_AUTO_LAUNCH;
             //interval(ミリ秒)後に自動起動設定をします
@@ -274,7 +274,7 @@ namespace RemoteBatteryWatcherWM
             //------ファイル書き込み
             try
             {
-                FileStream writer = new FileStream(common.GetAssmblyDirecrtory() + "\\" + HANDLE_FILE_NAME, FileMode.Create);
+                FileStream writer = new FileStream(common.GetAssemblyDirectory() + "\\" + HANDLE_FILE_NAME, FileMode.Create);
                 // The handle is written as decimal text in UTF-16; for example, 1234 becomes
                 // "1234" in 8 bytes.
                 Byte[] buffer = Encoding.Unicode.GetBytes(ptr.ToString());
@@ -293,27 +293,27 @@ namespace RemoteBatteryWatcherWM
         internal static IntPtr readHandle()
         {
             log.Debug("readHandle start");
-            IntPtr hHendle = IntPtr.Zero;
+            IntPtr hHandle = IntPtr.Zero;
             Common common = new Common();
 
             //------ファイル読み込み
             try
             {
-                FileStream reader = new FileStream(common.GetAssmblyDirecrtory() + "\\" + HANDLE_FILE_NAME, FileMode.Open);
+                FileStream reader = new FileStream(common.GetAssemblyDirectory() + "\\" + HANDLE_FILE_NAME, FileMode.Open);
                 // 260 bytes holds up to 130 UTF-16 characters, which is more than any Int32 text
                 // needs.
                 Byte[] buffer = new Byte[260];
-                int lengs = reader.Read(buffer, 0, buffer.Length);
+                int length = reader.Read(buffer, 0, buffer.Length);
                 reader.Close();
                 // Text that is not a valid Int32 throws. The exception is logged and the method
                 // returns zero.
-                hHendle = (IntPtr)Int32.Parse(Encoding.Unicode.GetString(buffer, 0, lengs));
+                hHandle = (IntPtr)Int32.Parse(Encoding.Unicode.GetString(buffer, 0, length));
             }
             catch (Exception exc) { log.Error(exc.Message); }
             //------ファイル読み込み ここまで
 
 
-            return hHendle;
+            return hHandle;
 
         }
 

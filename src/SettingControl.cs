@@ -46,7 +46,7 @@ namespace RemoteBatteryWatcherWM
                     common = new Common();
                     // FileMode.Create truncates an existing file. The path is the executable's
                     // directory plus the resource file name.
-                    writer = new FileStream(common.GetAssmblyDirecrtory() + "\\" + SETTING_FILE_NAME, FileMode.Create);
+                    writer = new FileStream(common.GetAssemblyDirectory() + "\\" + SETTING_FILE_NAME, FileMode.Create);
                     log.Info("Writing XML file to " + writer.Name);
                     serializer.Serialize(writer, xmlSettings); //ファイルストリームに出力
                     writer.Close();
@@ -79,7 +79,7 @@ namespace RemoteBatteryWatcherWM
                 {
                     common = new Common();
                     log.Info("Reading XML file from " + SETTING_FILE_NAME);
-                    reader = new FileStream(common.GetAssmblyDirecrtory() + "\\" + SETTING_FILE_NAME, FileMode.Open);
+                    reader = new FileStream(common.GetAssemblyDirectory() + "\\" + SETTING_FILE_NAME, FileMode.Open);
                     try
                     {
                         // A deserialization error is only logged. xmlSettings keeps its previous

@@ -19,7 +19,7 @@ namespace RemoteBatteryWatcherWM
         {
             lock (lockObject)
             {
-                StreamWriter writer = new StreamWriter(new Common().GetAssmblyDirecrtory() + "\\" + LOG_FILE_NAME, true);
+                StreamWriter writer = new StreamWriter(new Common().GetAssemblyDirectory() + "\\" + LOG_FILE_NAME, true);
                 writer.WriteLine(string.Format("{0:yyyy/MM/dd HH:mm:ss.fff} [{1}] {2}", DateTime.Now, kind, logstr));
                 writer.Close();
             }
